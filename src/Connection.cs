@@ -111,13 +111,14 @@ namespace RENMENO.WebBox.RPC
 			Print(String.Format("\n\n{0}: Sending:\n", DateTime.Now));
 			Print(SendColor, Procedures.IndentJSONString(request));
 			string response = "{}";
-			// A WebException counts as transient: the counter starts at 2 and retry is cleared
-			// once it falls below zero. Any other exception leaves "{}", so parsing still yields
-			// an object.
+			// A WebException counts as transient and is retried while the counter, starting at 2,
+			// stays at zero or above: three sends at most. A reply or any other exception ends the
+			// loop; failures leave "{}", so parsing still yields an object.
 			bool retry = false;
 			int retryCounter = 2;
 			do
 			{
+				retry = false;
 				try
 				{
 					response = PerformRequest(request);

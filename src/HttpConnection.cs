@@ -48,8 +48,11 @@ namespace RENMENO.WebBox.RPC
 			HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
 			Stream responseStream = webResponse.GetResponseStream();
 			StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
-			// The reply is read as UTF-8.
-			return reader.ReadToEnd();
+			// The reply is read as UTF-8. Closing the response frees the connection for the next
+			// request.
+			string response = reader.ReadToEnd();
+			webResponse.Close();
+			return response;
 		}
 
 	}
