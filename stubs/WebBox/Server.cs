@@ -136,9 +136,15 @@ namespace WebBox
 			switch (proc)
 			{
 				case "GetPlantOverview":
-					return new JObject(new JProperty("overview", new JArray(Overview.Select(o => Channel(o[0], o[1],
-						all.SelectMany(d => d["channels"]).Where(c => (string)c["meta"] == o[2]).Sum(c => (decimal)c["value"]),
-						o[3])))));
+					JArray overview = new JArray();
+					foreach (string[] o in Overview)
+					{
+						decimal sum = all.SelectMany(d => d["channels"]).Where(c => (string)c["meta"] == o[2])
+							.Sum(c => (decimal)c["value"]);
+						overview.Add(new JObject(new JProperty("meta", o[0]), new JProperty("name", o[1]),
+							new JProperty("value", sum), new JProperty("unit", o[3])));
+					}
+					return new JObject(new JProperty("overview", overview));
 				case "GetDevices":
 					return new JObject(new JProperty("totalDevicesReturned", all.Count),
 						new JProperty("devices", Tree(devices)));
@@ -160,12 +166,6 @@ namespace WebBox
 				default:
 					throw new ArgumentException(String.Format("Unknown procedure {0}", proc));
 			}
-		}
-
-		private static JObject Channel(string meta, string name, object value, string unit)
-		{
-			return new JObject(new JProperty("meta", meta), new JProperty("name", name),
-				new JProperty("value", value), new JProperty("unit", unit));
 		}
 
 		private static void Collect(JArray devices, List<JObject> all)
