@@ -43,16 +43,28 @@ namespace RENMENO.WebBox.RPC
 			Stream requestStream = webRequest.GetRequestStream();
 			UTF8Encoding encoding = new UTF8Encoding();
 			byte[] sendArray = encoding.GetBytes(rpc);
-			requestStream.Write(sendArray, 0, sendArray.Length);
-			requestStream.Close();
+			try
+			{
+				requestStream.Write(sendArray, 0, sendArray.Length);
+			}
+			finally
+			{
+				requestStream.Close();
+			}
 			HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
 			Stream responseStream = webResponse.GetResponseStream();
 			StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
-			// The reply is read as UTF-8. Closing the response frees the connection for the next
-			// request.
-			string response = reader.ReadToEnd();
-			webResponse.Close();
-			return response;
+			// The reply is read as UTF-8. Closing the reader and the response, even when reading
+			// fails, frees the connection for the next request.
+			try
+			{
+				return reader.ReadToEnd();
+			}
+			finally
+			{
+				reader.Close();
+				webResponse.Close();
+			}
 		}
 
 	}

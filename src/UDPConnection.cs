@@ -36,14 +36,20 @@ namespace RENMENO.WebBox.RPC
 			int port = 34268;
 			string response = String.Empty;
 			UdpClient udpClient = new UdpClient(port);
-			IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(_parameter), port);
-			byte[] requestArray = Encoding.Unicode.GetBytes(request);
-			udpClient.Send(requestArray, requestArray.Length, endPoint);
-			IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
-			byte[] responseArray = udpClient.Receive(ref remoteEndPoint);
-			response = Encoding.Unicode.GetString(responseArray);
-			// Closing frees the port for the next request.
-			udpClient.Close();
+			try
+			{
+				IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(_parameter), port);
+				byte[] requestArray = Encoding.Unicode.GetBytes(request);
+				udpClient.Send(requestArray, requestArray.Length, endPoint);
+				IPEndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
+				byte[] responseArray = udpClient.Receive(ref remoteEndPoint);
+				response = Encoding.Unicode.GetString(responseArray);
+			}
+			finally
+			{
+				// Closing, even after a failure, frees the port for the next request.
+				udpClient.Close();
+			}
 			return response;
 		}
 

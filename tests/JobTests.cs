@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using RENMENO.WebBox.RPC;
 using RENMENO.WebBox.RPC.Forms;
@@ -61,7 +62,9 @@ public class JobTests : IClassFixture<StandIn>
 	public void GetDevicesOverHttp()
 	{
 		TreeView treeView = new TreeView();
-		_adapter.GetDevices(treeView);
+		// Each reply must free its connection, or the third request waits for one.
+		Task requests = Task.Run(() => { for (int i = 0; i < 3; i++) _adapter.GetDevices(treeView); });
+		Assert.True(requests.Wait(TimeSpan.FromSeconds(30)));
 		AssertTree(treeView);
 	}
 
