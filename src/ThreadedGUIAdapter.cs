@@ -11,7 +11,7 @@ namespace RENMENO.WebBox.RPC
 	{
 		private enum Procedure
 		{
-			GetPantOverview,
+			GetPlantOverview,
 			GetDevices,
 			GetProcessDataChannels,
 			GetProcessData,
@@ -73,7 +73,7 @@ namespace RENMENO.WebBox.RPC
 					Monitor.Exit(_queue);
 					switch (call.procedure)
 					{
-						case Procedure.GetPantOverview:
+						case Procedure.GetPlantOverview:
 							// The base methods run synchronously here and marshal their results to
 							// the UI thread themselves.
 							base.GetPlantOverview(call.listView);
@@ -103,7 +103,7 @@ namespace RENMENO.WebBox.RPC
 		public new void GetPlantOverview(ListView listView)
 		{
 			Call call = new Call();
-			call.procedure = Procedure.GetPantOverview;
+			call.procedure = Procedure.GetPlantOverview;
 			call.listView = listView;
 			AddCall(call);
 		}
