@@ -41,8 +41,7 @@ namespace RENMENO.WebBox.RPC
 			// written below.
 			webRequest.ContentLength = rpc.Length;
 			Stream requestStream = webRequest.GetRequestStream();
-			UTF8Encoding encoding = new UTF8Encoding();
-			byte[] sendArray = encoding.GetBytes(rpc);
+			byte[] sendArray = Encoding.UTF8.GetBytes(rpc);
 			try
 			{
 				requestStream.Write(sendArray, 0, sendArray.Length);

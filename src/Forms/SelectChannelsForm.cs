@@ -221,9 +221,8 @@ namespace RENMENO.WebBox.RPC.Forms
 					string[] channels = node.Tag.ToString().Split(',');
 					for (int i = 0; i < channels.Length; i++)
 					{
-						string item = channels[i];
 						// Stored names that the device no longer offers are skipped.
-						int index = listBox.Items.IndexOf(item);
+						int index = listBox.Items.IndexOf(channels[i]);
 						if (index >= 0) listBox.SetItemChecked(index, true);
 					}
 				}
