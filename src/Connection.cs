@@ -39,7 +39,7 @@ namespace RENMENO.WebBox.RPC
 			if (_logTextBox != null)
 			{
 				if (_logTextBox.InvokeRequired)
-				{ // we are not the owning thead
+				{ // we are not the owning thread
 					_logTextBox.Invoke(new PrintDelegate(Print), new object[] {color, text});
 				}
 				else

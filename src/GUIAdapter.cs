@@ -8,7 +8,7 @@ using Jayrock.Json.Conversion;
 namespace RENMENO.WebBox.RPC
 {
 	/// <summary>
-	/// Summary description for GuiAdapter.
+	/// Summary description for GUIAdapter.
 	/// </summary>
 	public class GUIAdapter
 	{
@@ -120,7 +120,7 @@ namespace RENMENO.WebBox.RPC
 			// Called from the worker thread, this re-enters itself on the UI thread via Invoke,
 			// which waits for completion.
 			if (listView.InvokeRequired)
-			{ // we are not the owning thead
+			{ // we are not the owning thread
 				listView.Invoke(new GetPlantOverviewDelegate(EvaluateGetPlantOverview), 
 					new object[] {listView, result});
 			}
@@ -159,7 +159,7 @@ namespace RENMENO.WebBox.RPC
 		public static void EvaluateGetDevices(TreeView treeView, JsonObject result)
 		{
 			if (treeView.InvokeRequired)
-			{ // we are not the owning thead
+			{ // we are not the owning thread
 				treeView.Invoke(new GetDevicesDelegate(EvaluateGetDevices), 
 					new object[] {treeView, result});
 			}
@@ -200,7 +200,7 @@ namespace RENMENO.WebBox.RPC
 			string deviceId)
 		{
 			if (listBox.InvokeRequired)
-			{ // we are not the owning thead
+			{ // we are not the owning thread
 				listBox.Invoke(new GetProcessDataChannelsDelegate(EvaluateGetProcessDataChannels), 
 					new object[] {listBox, result, deviceId});
 			}
@@ -243,7 +243,7 @@ namespace RENMENO.WebBox.RPC
 		public static void EvaluateGetProcessData(ListView listView, JsonObject result)
 		{
 			if (listView.InvokeRequired)
-			{ // we are not the owning thead
+			{ // we are not the owning thread
 				listView.Invoke(new GetProcessDataDelegate(EvaluateGetProcessData), 
 					new object[] {listView, result});
 			}

@@ -230,7 +230,7 @@ namespace RENMENO.WebBox.RPC.Forms
 				{
 					// All channels are stored as empty, matching the default set by ReadDevices.
 					if (listBox.Items.Count ==  listBox.CheckedItems.Count)
-					{ // all channels a selected
+					{ // all channels are selected
 						node.Tag = String.Empty;
 					}
 					else
